@@ -127,6 +127,8 @@ namespace GordionOverhaul.Tests
             Assert.InRange(Mathf.Atan2(look.x, look.z) * Mathf.Rad2Deg, 39.9f, 40.1f);
             Assert.Equal(0, door.localPosition.z, 3);
             l.Desk.OpenShutDoor(true);
+            Level.Frames(1);
+            Assert.True(l.On("React_HatchOpen"));
             Level.Frames(20);
             Assert.InRange((eye.localRotation * Vector3.forward).y, -0.43f, -0.42f);
             Assert.InRange(door.localPosition.z, 1.99f, 2f);
