@@ -137,11 +137,9 @@ namespace GordionOverhaul
                 w.WriteValueSafe(eye);
                 w.WriteValueSafe(wall);
                 w.WriteValueSafe(seed);
-                bool bonus = Net.BonusHere();
-                w.WriteValueSafe(bonus);
+                w.WriteValueSafe(BonusHere());
                 if (Plugin.Xmas != null) Plugin.Xmas.WriteField(w);
-                bool tree = Plugin.GiantTree.Value;
-                w.WriteValueSafe(tree);
+                w.WriteValueSafe(Plugin.GiantTree.Value);
             });
         }
 
@@ -156,9 +154,9 @@ namespace GordionOverhaul
             // whatever follows.
             if (version < 1) return;
             // Older host, fewer fields: missing ones keep their defaults.
-            if (r.Position + 1 <= r.Length) { r.ReadValueSafe(out bool b); _hostBonus = b; } else _hostBonus = false;
+            if (r.Position + 1 <= r.Length) r.ReadValueSafe(out _hostBonus); else _hostBonus = false;
             if (Plugin.Xmas != null) Plugin.Xmas.ReadField(r);
-            if (r.Position + 1 <= r.Length) { r.ReadValueSafe(out bool tt); _hostTree = tt; } else _hostTree = null;
+            if (r.Position + 1 <= r.Length) { r.ReadValueSafe(out bool tree); _hostTree = tree; } else _hostTree = null;
 
             bool first = !HostKnown;
             WallStyle prevStyle = _hostStyle;
