@@ -93,7 +93,7 @@ namespace GordionOverhaul
             // Logs the first ten tries, then every twentieth, to keep the log short during long
             // waits.
             if (_asks <= 10 || _asks % 20 == 0) Plugin.Log.LogInfo("Asking the host for its Gordion settings (try " + _asks + ").");
-            Send(MsgRequest, 0, null);
+            Send(MsgRequest, NetworkManager.ServerClientId, null);
         }
 
         private static void Reset()
