@@ -74,10 +74,10 @@ namespace GordionOverhaul
         {
             // A pick equal to the current style raises no config change, so the redraw or
             // broadcast is forced here instead.
-            bool first = Plugin.Style.Value == style;
+            bool same = Plugin.Style.Value == style;
             int before = Dressing.CurrentWall;
             Plugin.Style.Value = style;
-            if (first && !Dressing.RedressIfNeeded()) Net.Broadcast();
+            if (same && !Dressing.RedressIfNeeded()) Net.Broadcast();
             // CurrentWall of -1 means no wall is dressed.
             if (Dressing.CurrentWall == -1) return "wall style " + style + ": shows on the next visit to the Company, for everyone";
             if (Dressing.CurrentWall == before) return "wall style " + style + ": already up";
