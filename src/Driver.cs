@@ -80,7 +80,7 @@ namespace GordionOverhaul
             if (n == "EyeBall") { _eyes.Add(t); _eyeRest.Add(t.localRotation); }
             else if (n == "RateText") Add(_rate, t);
             else if (n == "BoardText") Add(_board, t);
-            else if (n.StartsWith("RateCell") && int.TryParse(n.Substring("RateCell".Length), out int i) && i >= 0 && i < 4) Add(_cells[i], t);
+            else if (n.StartsWith("RateCell") && int.TryParse(n.Substring("RateCell".Length), out int i) && i >= 0 && i < _cells.Length) Add(_cells[i], t);
             else if (n.StartsWith("Stage_") || n.StartsWith("Mood_") || n.StartsWith("React_"))
             {
                 // Groups are keyed by full name; several objects with the same name share one list
@@ -151,7 +151,7 @@ namespace GordionOverhaul
             foreach (TMP_Text t in _rate) if (t.text != rateText) t.text = rateText;
 
             char[] cells = Readout.Cells(rate);
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < _cells.Length; i++)
                 foreach (TMP_Text t in _cells[i])
                 {
                     string s = cells[i].ToString();
