@@ -27,15 +27,16 @@ namespace GordionOverhaul
                 _tree = Object.Instantiate(Plugin.Bundle.LoadAsset<GameObject>("GiantTree"), null);
                 // The placeholder is 1 m tall.
                 _tree.transform.localScale = Vector3.one * 55;
+                // The yard's racks are there when it goes up: one search, not one a tick.
+                foreach (Transform t in Object.FindObjectsOfType<Transform>())
+                    if (t.name.StartsWith("Rack"))
+                    {
+                        t.gameObject.SetActive(false);
+                        _racks.Add(t.gameObject);
+                    }
             }
             Transform ship = StartOfRound.Instance.elevatorTransform;
             _tree.transform.position = ship.position + ship.rotation * Vector3.right * 40;
-            foreach (Transform t in Object.FindObjectsOfType<Transform>())
-                if (t.name.StartsWith("Rack"))
-                {
-                    t.gameObject.SetActive(false);
-                    _racks.Add(t.gameObject);
-                }
         }
     }
 }
